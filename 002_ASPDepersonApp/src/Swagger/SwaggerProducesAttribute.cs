@@ -1,0 +1,19 @@
+using System;
+using System.Collections.Generic;
+
+namespace ASP.Deperson.App.Swagger
+{
+    /// <summary>
+    /// Only the first such attribute on an action is used by ProducesFilter.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.Method)]
+    public class SwaggerProducesAttribute : Attribute
+    {
+        public SwaggerProducesAttribute(params string[] contentTypes)
+        {
+            ContentTypes = contentTypes;
+        }
+
+        public IEnumerable<string> ContentTypes { get; }
+    }
+}
