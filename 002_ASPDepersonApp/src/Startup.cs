@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Autofac;
 using Autofac.Extensions.DependencyInjection;
 using ASP.Deperson.App.MiddleWare;
@@ -12,7 +13,9 @@ using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Serilog;
-using Swashbuckle.AspNetCore.Swagger;
+using ASP.Deperson.Logic.Types;
+using Microsoft.AspNetCore.Http.Features;
+using Microsoft.OpenApi.Models;
 
 namespace ASP.Deperson.App
 {
@@ -27,14 +30,14 @@ namespace ASP.Deperson.App
 
         public IServiceProvider ConfigureServices(IServiceCollection services)
         {
-            services.AddMvc();
+            services.AddMvc(options => options.EnableEndpointRouting = false).AddNewtonsoftJson();
 
             services.AddSwaggerGen(
                 c =>
                 {
                     c.SwaggerDoc(
                         "v1",
-                        new Info
+                        new OpenApiInfo
                         {
                             Version = "v1",
                             Title = "Deperson API",
@@ -55,6 +58,7 @@ namespace ASP.Deperson.App
             services.AddLogging(options => { options.AddFilter("Microsoft", LogLevel.Critical); });
 
             services.Configure<FileSettings>(options => Configuration.GetSection("FileSettings").Bind(options));
+            services.Configure<List<DepersonTypeInfo>>(options => Configuration.GetSection("DepersonTypes").Bind(options));
 
             // Framework services are added to the Autofac container after the module, and Autofac
             // then serves as the request service provider.
@@ -85,6 +89,18 @@ namespace ASP.Deperson.App
             // Registered before MVC so it catches exceptions thrown by the controllers. In
             // Development, the exception page sits outside it.
             app.UseMiddleware<ErrorHandlingMiddleware>();
+
+            // The file actions read and write the bodies synchronously.
+            app.Use((context, next) =>
+            {
+                var bodyControl = context.Features.Get<IHttpBodyControlFeature>();
+                if (bodyControl != null)
+                {
+                    bodyControl.AllowSynchronousIO = true;
+                }
+
+                return next();
+            });
 
             app.UseMvc();
 

@@ -167,7 +167,7 @@ namespace ASP.Deperson.Logic.DataAccess
         /// </summary>
         /// <param name="name">adatbázis tábla név</param>
         /// <returns>string: névérték</returns>
-        public static string GetDbName(string name)
+        public static string GetDbName(this string name)
         {
             string result = name;
             // Only names longer than 30 characters are shortened, and only at the '_' separated

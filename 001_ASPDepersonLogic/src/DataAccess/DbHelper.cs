@@ -49,8 +49,9 @@ namespace ASP.Deperson.Logic.DataAccess
 					return MySQLConfiguration.Standard.ConnectionString(settings.ConnectionString).Dialect<MySQL57Dialect>().AdoNetBatchSize(100);
 				case CustomDbType.SQLite:
 					// SQLite connection strings go through PathHelper so that relative file paths
-					// resolve the same way as in CreateConnection.
-					return MsSqliteConfiguration.Standard.ConnectionString(PathHelper.ResolvePath(settings.ConnectionString)).Dialect<SQLiteDialect>().AdoNetBatchSize(100);
+					// resolve the same way as in CreateConnection. Keywords are not read from the
+					// database metadata, which Microsoft.Data.Sqlite does not provide.
+					return MsSqliteConfiguration.Standard.ConnectionString(PathHelper.ResolvePath(settings.ConnectionString)).Dialect<SQLiteDialect>().AdoNetBatchSize(100).Raw("hbm2ddl.keywords", "none");
 				case CustomDbType.Oracle:
 					// Oracle uses the database name as the default schema, which matches the user
 					// set in DbInstaller.CreateDb.

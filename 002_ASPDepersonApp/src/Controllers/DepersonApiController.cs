@@ -160,8 +160,8 @@ namespace ASP.Deperson.App.Controllers
 
                 fieldMaps.Add(new FieldMap
                 {
-                    FieldName = split[0],
-                    OriginalValueType = ParseOriginalValueType(split[1])
+                    FieldName = split[1],
+                    OriginalValueType = ParseOriginalValueType(split[0])
                 });
             }
 

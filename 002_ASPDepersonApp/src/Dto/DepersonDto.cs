@@ -1,5 +1,3 @@
-using ASP.Deperson.Logic.Enums;
-
 namespace ASP.Deperson.App.Dto
 {
     /// <summary>

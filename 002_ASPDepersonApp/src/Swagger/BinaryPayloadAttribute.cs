@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using Microsoft.AspNetCore.Http;
-using Swashbuckle.AspNetCore.Swagger;
+using Microsoft.OpenApi.Models;
 using Swashbuckle.AspNetCore.SwaggerGen;
 
 namespace ASP.Deperson.App.Swagger
@@ -22,10 +22,10 @@ namespace ASP.Deperson.App.Swagger
 
     public class BinaryPayloadFilter : IOperationFilter
     {
-        public void Apply(Operation operation, OperationFilterContext context)
+        public void Apply(OpenApiOperation operation, OperationFilterContext context)
         {
             var attribute =
-                context.ApiDescription.ActionAttributes()
+                context.MethodInfo.GetCustomAttributes(true)
                     .FirstOrDefault(x => x is BinaryPayloadAttribute) as BinaryPayloadAttribute;
 
             if (attribute == null)
@@ -33,19 +33,25 @@ namespace ASP.Deperson.App.Swagger
                 return;
             }
 
-            // Swashbuckle leaves Parameters null on operations without any, so the list is created
-            // before adding to it.
-            if (operation.Parameters == null)
+            // The file is the request body: a binary schema under each content type the action
+            // consumes, or under application/octet-stream when none is given.
+            if (operation.RequestBody == null)
             {
-                operation.Parameters = new System.Collections.Generic.List<IParameter>();
+                operation.RequestBody = new OpenApiRequestBody();
             }
 
-            operation.Parameters.Add(new BodyParameter
+            if (operation.RequestBody.Content.Count == 0)
             {
-                Name = attribute.ParameterName,
-                Required = true,
-                Schema = new Schema { Type = "file" }
-            });
+                operation.RequestBody.Content.Add("application/octet-stream", new OpenApiMediaType());
+            }
+
+            operation.RequestBody.Description = attribute.ParameterName;
+            operation.RequestBody.Required = true;
+
+            foreach (var mediaType in operation.RequestBody.Content.Values)
+            {
+                mediaType.Schema = new OpenApiSchema { Type = "string", Format = "binary" };
+            }
         }
     }
 }

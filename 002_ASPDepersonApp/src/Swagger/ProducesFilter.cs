@@ -1,15 +1,15 @@
 using System.Linq;
-using Swashbuckle.AspNetCore.Swagger;
+using Microsoft.OpenApi.Models;
 using Swashbuckle.AspNetCore.SwaggerGen;
 
 namespace ASP.Deperson.App.Swagger
 {
     public class ProducesFilter : IOperationFilter
     {
-        public void Apply(Operation operation, OperationFilterContext context)
+        public void Apply(OpenApiOperation operation, OperationFilterContext context)
         {
             var attribute =
-                context.ApiDescription.ActionAttributes()
+                context.MethodInfo.GetCustomAttributes(true)
                     .FirstOrDefault(x => x is SwaggerProducesAttribute) as SwaggerProducesAttribute;
 
             if (attribute == null)
@@ -18,9 +18,12 @@ namespace ASP.Deperson.App.Swagger
             }
 
             // Replaces the generated response content types entirely with those given on the
-            // attribute.
-            operation.Produces.Clear();
-            operation.Produces = attribute.ContentTypes.ToList();
+            // attribute, keeping each response's schema.
+            foreach (var response in operation.Responses.Values)
+            {
+                var schema = response.Content.Values.FirstOrDefault()?.Schema;
+                response.Content = attribute.ContentTypes.ToDictionary(x => x, x => new OpenApiMediaType { Schema = schema });
+            }
         }
     }
 }

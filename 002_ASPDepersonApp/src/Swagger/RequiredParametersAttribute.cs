@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Swashbuckle.AspNetCore.Swagger;
+using Microsoft.OpenApi.Models;
 using Swashbuckle.AspNetCore.SwaggerGen;
 
 namespace ASP.Deperson.App.Swagger
@@ -21,7 +21,7 @@ namespace ASP.Deperson.App.Swagger
 
     public class RequiredParametersFilter : IOperationFilter
     {
-        public void Apply(Operation operation, OperationFilterContext context)
+        public void Apply(OpenApiOperation operation, OperationFilterContext context)
         {
             if (operation.Parameters == null)
             {
@@ -29,7 +29,7 @@ namespace ASP.Deperson.App.Swagger
             }
 
             var attribute =
-                context.ApiDescription.ActionAttributes()
+                context.MethodInfo.GetCustomAttributes(true)
                     .FirstOrDefault(x => x is RequiredParametersAttribute) as RequiredParametersAttribute;
 
             if (attribute == null)
@@ -49,6 +49,12 @@ namespace ASP.Deperson.App.Swagger
                 {
                     parameter.Required = attribute.ParameterNames.Contains(parameter.Name);
                 }
+            }
+
+            // The request body is no longer one of the parameters; "*" marks it required too.
+            if (operation.RequestBody != null && attribute.ParameterNames.Contains("*"))
+            {
+                operation.RequestBody.Required = true;
             }
         }
     }
