@@ -31,9 +31,8 @@ namespace ASP.Deperson.Logic.DataAccess
 
 			settings.ConnectionString = DbHelper.GetConnectionString(settings, parameters);
 
-			// Scripts are read from a DB folder next to the assembly, and the path uses a
-			// backslash separator.
-			var path = Assembly.GetExecutingAssembly().Location.Replace("ASP.Deperson.Logic.dll", "") + "DB\\";
+			// Scripts are read from a DB folder next to the assembly.
+			var path = Assembly.GetExecutingAssembly().Location.Replace("ASP.Deperson.Logic.dll", "") + "DB" + Path.DirectorySeparatorChar;
 
 			switch (settings.DbType)
 			{
@@ -136,15 +135,16 @@ namespace ASP.Deperson.Logic.DataAccess
 
 					if (line == "GO")
 					{
-						command = command.Replace("GO\r\n", "");
+						command = command.Replace("GO" + Environment.NewLine, "");
 					}
 
 					command = DbHelper.ReplacePlaceHolders(command, settings);
 
 					if (settings.DbType == CustomDbType.Oracle)
 					{
-						// Oracle commands are sent with the final ";" and line break removed.
-						command = command.Replace(";\r\n", "");
+						// Oracle commands are sent with the final ";" and line break (AppendLine's
+						// Environment.NewLine) removed.
+						command = command.Replace(";" + Environment.NewLine, "");
 					}
 
 					using (var connection = DbHelper.CreateConnection(settings))

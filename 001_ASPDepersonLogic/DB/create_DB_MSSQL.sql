@@ -1,0 +1,4 @@
+IF DB_ID('{Database}') IS NULL CREATE DATABASE [{Database}]
+GO
+IF SUSER_ID('{User}') IS NULL CREATE LOGIN [{User}] WITH PASSWORD = '{Password}', CHECK_POLICY = OFF
+GO

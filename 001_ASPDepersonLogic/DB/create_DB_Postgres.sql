@@ -1,0 +1,2 @@
+CREATE ROLE {User} LOGIN PASSWORD '{Password}';
+CREATE DATABASE {Database};
