@@ -1,6 +1,8 @@
 using ASP.Deperson.Logic.DataAccess;
 using ASP.Deperson.Logic.Exceptions;
 using ASP.Deperson.Logic.Helpers;
+using Microsoft.Extensions.Configuration;
+using Oracle.ManagedDataAccess.Client;
 using Xunit;
 
 namespace ASP.Deperson.Tests
@@ -32,6 +34,17 @@ namespace ASP.Deperson.Tests
 
             // A placeholder with neither value nor default is removed.
             Assert.Equal("Server=;x", DbHelper.ReplacePlaceHolder("Server={Host};x", "Host", null));
+        }
+
+        [Fact]
+        public void OracleSessionFactory_FailsOnlyWhenItConnects()
+        {
+            var settings = TestService.AppSettings.GetSection("DbSettings").Get<DbSettings>();
+            settings.DbType = CustomDbType.Oracle;
+            settings.Host = "deperson-test.invalid";
+            settings.ConnectionString = DbHelper.GetConnectionString(settings);
+
+            Assert.Throws<OracleException>(() => SessionFactoryCreator.CreateSessionFactory(settings));
         }
 
         [Fact]

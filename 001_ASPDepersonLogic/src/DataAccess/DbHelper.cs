@@ -55,7 +55,7 @@ namespace ASP.Deperson.Logic.DataAccess
 				case CustomDbType.Oracle:
 					// Oracle uses the database name as the default schema, which matches the user
 					// set in DbInstaller.CreateDb.
-					return OracleDataClientConfiguration.Oracle10.Driver<OracleClientDriver>().ConnectionString(settings.ConnectionString).Dialect<Oracle10gDialect>().AdoNetBatchSize(100).DefaultSchema(settings.Database);
+					return OracleDataClientConfiguration.Oracle10.Driver<OracleManagedDataClientDriver>().ConnectionString(settings.ConnectionString).Dialect<Oracle10gDialect>().AdoNetBatchSize(100).DefaultSchema(settings.Database);
 			}
 
 			throw new ArgumentOutOfRangeException("DbType", settings.DbType, null);
