@@ -65,5 +65,17 @@ namespace ASP.Deperson.Tests
             Assert.Equal("Hiányzó/hibás paraméter (fileName). Export nem lehetséges.", exception.ErrorMessage);
             Assert.Equal("4006", ExceptionHelper.CreateException(ErrorType.ClientDependent, ExceptionTypes.DepersonFileHibasOszlopszam, 2).ErrorCode);
         }
+
+        [Fact]
+        public void CustomReadLineTest_SkipsEmptyLines_AndCutsEachLineOffTheText()
+        {
+            var text = "\n\nid;email\n\n1;a@b.hu";
+            string newLine = null;
+
+            Assert.Equal("id;email", StringExtensions.CustomReadLineTest(ref text, ref newLine));
+            Assert.Equal("1;a@b.hu", StringExtensions.CustomReadLineTest(ref text, ref newLine));
+            Assert.Null(StringExtensions.CustomReadLineTest(ref text, ref newLine));
+            Assert.Equal("\n", newLine);
+        }
     }
 }

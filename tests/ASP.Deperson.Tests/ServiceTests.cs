@@ -66,6 +66,7 @@ namespace ASP.Deperson.Tests
                 Assert.Contains("Request: Url: /api/v1/deperson/src1; Method: POST;", log);
                 Assert.Contains("Response: Status: Created;", log);
                 Assert.Contains("Response: Status: NotFound;", log);
+                Assert.DoesNotContain("kiss.peter@example.hu", log);
             }
         }
 

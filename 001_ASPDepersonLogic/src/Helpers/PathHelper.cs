@@ -1,4 +1,5 @@
 using System;
+using System.Text.RegularExpressions;
 
 namespace ASP.Deperson.Logic.Helpers
 {
@@ -15,8 +16,10 @@ namespace ASP.Deperson.Logic.Helpers
         public static string ResolvePath(string path)
         {
             // Every "./" in the string is replaced, not only a leading one, so "a/./b" changes
-            // too; backslashes in the base directory become forward slashes to match.
-            path = path.Replace("./", AppDomain.CurrentDomain.BaseDirectory.Replace("\\", "/"));
+            // too; a "../" (or a chain of them) keeps its parent steps after the base directory.
+            // Backslashes in the base directory become forward slashes to match.
+            var baseDirectory = AppDomain.CurrentDomain.BaseDirectory.Replace("\\", "/");
+            path = Regex.Replace(path, @"(?<!\.|\.\./)\.?\./", m => baseDirectory + (m.Length == 3 ? m.Value : ""));
 
             return path;
         }

@@ -84,9 +84,10 @@ namespace ASP.Deperson.Logic.Helpers
                                 newLine = "\n";
                         }
 
-                        // The line and its break are cut off the front of sr, assuming the line
-                        // starts at index 0 and the break has the length recorded in newLine.
-                        int Length = sb.ToString().Length + newLine.Length;
+                        // Everything read up to and including this break, skipped breaks before
+                        // the line too, is cut off the front of sr; the '\n' of a "\r\n" is left
+                        // there and skipped by the next call.
+                        int Length = i + 1;
                         sr = sr.Remove(0, Length);
                         return sb.ToString();
                     }

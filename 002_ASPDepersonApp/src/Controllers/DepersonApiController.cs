@@ -9,6 +9,7 @@ using ASP.Deperson.Logic.Helpers;
 using ASP.Deperson.Logic.Logging;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.AspNetCore.Mvc.Filters;
+using Microsoft.Net.Http.Headers;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 
@@ -169,7 +170,7 @@ namespace ASP.Deperson.App.Controllers
                 fileName, Response.Body, fr =>
                 {
                     Response.Headers.Add("Content-Type", "text/csv");
-                    Response.Headers.Add("Content-Disposition", "attachment; filename=" + fr.FileName);
+                    Response.Headers.Add("Content-Disposition", new ContentDispositionHeaderValue("attachment") { FileName = fr.FileName }.ToString());
 
                     Response.StatusCode = fr.ResultFileType == ResultFileType.ValidCsvFileWithResultRows ? 200 : 400;
                 });
@@ -216,7 +217,7 @@ namespace ASP.Deperson.App.Controllers
                 fileName, Response.Body, fr =>
                 {
                     Response.Headers.Add("Content-Type", "text/csv");
-                    Response.Headers.Add("Content-Disposition", "attachment; filename=" + fr.FileName);
+                    Response.Headers.Add("Content-Disposition", new ContentDispositionHeaderValue("attachment") { FileName = fr.FileName }.ToString());
 
                     Response.StatusCode = fr.ResultFileType == ResultFileType.ValidCsvFileWithResultRows ? 200 : 400;
                 });
@@ -252,7 +253,7 @@ namespace ASP.Deperson.App.Controllers
             _depersonService.Export(fileName, Response.Body, () =>
             {
                 Response.Headers.Add("Content-Type", "application/csv");
-                Response.Headers.Add("Content-Disposition", "attachment;filename=" + fileName);
+                Response.Headers.Add("Content-Disposition", new ContentDispositionHeaderValue("attachment") { FileName = fileName }.ToString());
             }, dataSourceCode);
         }
         /// <summary>
@@ -279,7 +280,7 @@ namespace ASP.Deperson.App.Controllers
             _depersonService.Export(fileName, Response.Body, () =>
             {
                 Response.Headers.Add("Content-Type", "application/csv");
-                Response.Headers.Add("Content-Disposition", "attachment;filename=" + fileName);
+                Response.Headers.Add("Content-Disposition", new ContentDispositionHeaderValue("attachment") { FileName = fileName }.ToString());
             }, null);
         }
         /// <summary>
@@ -352,7 +353,8 @@ namespace ASP.Deperson.App.Controllers
             {
                 var depersonDto = context.ActionArguments["value"] as DepersonDto;
 
-                TrafficLog.LogTraffic(requestDetails + " Body: " + JsonConvert.SerializeObject(depersonDto, _jsonSerializerSettings));
+                // The value to deperson is personal data, so only its type is logged.
+                TrafficLog.LogTraffic(requestDetails + " Body: " + JsonConvert.SerializeObject(new { depersonDto?.OriginalValueType }, _jsonSerializerSettings));
             }
             else
             {
@@ -369,7 +371,8 @@ namespace ASP.Deperson.App.Controllers
             {
                 var bodyLogging = $"Response: Status: {(System.Net.HttpStatusCode) Response.StatusCode}; Headers: {HeaderHelper.DumpHeaders(Response.Headers)};";
 
-                if (context.Result is ObjectResult result && result.Value != null)
+                // A reperson answer holds the original personal value, so its body is not logged.
+                if (context.Result is ObjectResult result && result.Value != null && !(result.Value is RepersonResponseDto))
                 {
                     TrafficLog.LogTraffic(bodyLogging + " Body: " + JsonConvert.SerializeObject(result.Value, _jsonSerializerSettings));
                 }
